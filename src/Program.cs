@@ -263,8 +263,8 @@ namespace VALRELIO.InitScript
             {
                 // Each condition must match the whole name, since the pattern is anchored and each
                 // "*" stands for any run of characters. For example, "VALRELIO.*" becomes
-                // "^VALRELIO.(.*)$", which matches "VALRELIO.Sales.Order".
-                var pattern = "^" + condition.Replace("*", "(.*)") + "$";
+                // "^VALRELIO\.(.*)$", which matches "VALRELIO.Sales.Order".
+                var pattern = "^" + Regex.Escape(condition).Replace("\\*", "(.*)") + "$";
                 var reg = new Regex(pattern);
                 var matcheState = reg.IsMatch(metaName);
                 if (matcheState)

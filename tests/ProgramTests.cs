@@ -74,7 +74,7 @@ namespace VALRELIO.InitScript.Tests
         {
             Config("<DllFilterConditions />", "<DllFilterConditions><string>*.Skip</string></DllFilterConditions>");
             Models("<Table FullName='VALRELIO.A' TableName='T_A'><Column Name='ID' DataType='Long' IsPrimaryKey='true' /><Column Name='CODE' DataType='String' Length='50' IsNullable='true' /></Table>",
-                "<Table FullName='Other.B' TableName='T_B' />",
+                "<Table FullName='VALRELIO2.B' TableName='T_B' />",
                 "<Table FullName='VALRELIO.Skip' TableName='T_C' />");
             Run();
             Assert.Equal("CREATE TABLE T_A (ID BIGINT NOT NULL, CODE VARCHAR(50));\nALTER TABLE T_A ADD CONSTRAINT PK_T_A PRIMARY KEY (ID);\n", Script("200"));
