@@ -266,8 +266,7 @@ namespace VALRELIO.InitScript
                 // "^VALRELIO\.(.*)$", which matches "VALRELIO.Sales.Order".
                 var pattern = "^" + Regex.Escape(condition).Replace("\\*", "(.*)") + "$";
                 var reg = new Regex(pattern);
-                var matcheState = reg.IsMatch(metaName);
-                if (matcheState)
+                if (reg.IsMatch(metaName))
                 {
                     return true;
                 }
